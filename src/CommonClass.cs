@@ -69,6 +69,7 @@ namespace MumiMusic
             // matching that address appear here.
             httpWebResponse.Cookies = loginRequest.CookieContainer.GetCookies(loginRequest.RequestUri);
             string cookies2 = loginRequest.CookieContainer.GetCookieHeader(loginRequest.RequestUri);
+            httpWebResponse.Close();
             return cookieContainer;
         }
 
