@@ -26,16 +26,16 @@ namespace MumiMusic
                 {
                     StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8"));
                     string str = sr.ReadToEnd();
+                    sr.Close();
+                    response.Close();
                     return str;
                 }
+                response.Close();
                 return null;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                // The exception text is returned in place of page content, so callers cannot tell
-                // a failure from a page by the return value alone; a non-OK status returns null
-                // instead.
-                return e.ToString();
+                return null;
             }
         }
 
@@ -166,6 +166,7 @@ namespace MumiMusic
             else
             {
                 string s = webUrl.GetValue("").ToString();
+                webUrl.Close();
                 // The command value is expected to start with a quoted path, e.g. "C:\b\x.exe" -1
                 // "%1": the search starts after the opening quote at index 1, and the length is
                 // the closing quote's index minus one, so only the path between the quotes is

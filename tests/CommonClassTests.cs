@@ -26,10 +26,13 @@ namespace Tests
         }
 
         [Fact]
-        public void GetHtmlContentReturnsThePageOrTheError()
+        public void GetHtmlContentReturnsThePageOrNull()
         {
-            Assert.Equal("<form method=\"post\">登录</form>", CommonClass.GetHtmlContent(Site.Address + "member/login"));
-            Assert.Contains("404", CommonClass.GetHtmlContent(Site.Address + "missing"));
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Equal("<form method=\"post\">登录</form>", CommonClass.GetHtmlContent(Site.Address + "member/login"));
+            }
+            Assert.Null(CommonClass.GetHtmlContent(Site.Address + "missing"));
         }
 
         [Fact]
