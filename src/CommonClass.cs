@@ -156,8 +156,8 @@ namespace MumiMusic
 
         public static string GetDefaultWebBrowserFilePath()
         {
-            var webUrl = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command\");
-            if (webUrl == null)
+            var commandKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command\");
+            if (commandKey == null)
             {
                 // When no http open command is registered, fall back to the bare executable name
                 // so the caller still gets something to start.
@@ -165,13 +165,13 @@ namespace MumiMusic
             }
             else
             {
-                string s = webUrl.GetValue("").ToString();
-                webUrl.Close();
+                string command = commandKey.GetValue("").ToString();
+                commandKey.Close();
                 // The command value is expected to start with a quoted path, e.g. "C:\b\x.exe" -1
                 // "%1": the search starts after the opening quote at index 1, and the length is
                 // the closing quote's index minus one, so only the path between the quotes is
                 // returned.
-                return s.Substring(1, s.IndexOf("\"", 1, StringComparison.Ordinal) - 1);
+                return command.Substring(1, command.IndexOf("\"", 1, StringComparison.Ordinal) - 1);
             }
         }
     }
