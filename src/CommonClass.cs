@@ -12,8 +12,7 @@ namespace MumiMusic
         /// </summary>
         public static string GetHtmlContent(string url)
         {
-            Uri uri = new Uri(url);
-            HttpWebRequest http = (HttpWebRequest)WebRequest.Create(uri);
+            HttpWebRequest http = (HttpWebRequest)WebRequest.Create(new Uri(url));
             http.Method = "GET";
             http.Timeout = 25000;
             http.Accept = "text/html,application/xhtml+xml,application/xml;*/*";
@@ -24,7 +23,7 @@ namespace MumiMusic
                 HttpWebResponse response = (HttpWebResponse) http.GetResponse();
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8"));
+                    StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                     string str = sr.ReadToEnd();
                     sr.Close();
                     response.Close();
@@ -68,7 +67,6 @@ namespace MumiMusic
             // Cookies are read from the container for the request address, so only cookies
             // matching that address appear here.
             httpWebResponse.Cookies = loginRequest.CookieContainer.GetCookies(loginRequest.RequestUri);
-            string cookies2 = loginRequest.CookieContainer.GetCookieHeader(loginRequest.RequestUri);
             httpWebResponse.Close();
             return cookieContainer;
         }
@@ -133,9 +131,7 @@ namespace MumiMusic
             string cookie = request.CookieContainer.GetCookieHeader(request.RequestUri);
             // Each element is one name=value pair from the header, which joins pairs with "; ", so
             // every element after the first keeps a leading space.
-            string[] a = cookie.Split(';');
-
-            return a;
+            return cookie.Split(';');
         }
 
         /// <summary>
